@@ -41,13 +41,13 @@ public class FingerHint
         controller.StartCoroutine(MoveRoutine(controller, gameObject, posA, posB, moveTime, fadeTime, fadeTime, isLooped));
     }
 
-    public FingerHint(Sprite sprite, Vector2 pos, float tapFrequency) : this("FingerHintTap", sprite) {
+    public FingerHint(Sprite sprite, Vector2 pos, float tapFrequency = 1f, float scaleModifier = 1f) : this("FingerHintTap", sprite) {
 
         // The sprite hangs one unit below the parent, and Pulse scales about the parent's
-        // position, pos.
+        // position, pos, between 0.8 and 1 times scaleModifier.
         pivot.position = new Vector3(0,-1,0);
         gameObject.transform.position = pos;
-        controller.StartCoroutine(Pulse(gameObject.transform, 1f, 0.8f, tapFrequency));
+        controller.StartCoroutine(Pulse(gameObject.transform, 0.8f * scaleModifier, 1f * scaleModifier, tapFrequency));
     }
 
     /// <summary>

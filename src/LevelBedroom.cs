@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Linq;
 using FentaTia;
-using FentaTia.GeekyExtensions;
+using static FentaTia.GeekyExtensions;
 using FentaTia.GeekyInput;
 
 /// <summary>

@@ -1,11 +1,10 @@
 using System.Collections;
 using UnityEngine;
 using Spine;
-using DG.Tweening;
 using System.Linq;
 using System.Collections.Generic;
 using FentaTia;
-using FentaTia.GeekyExtensions;
+using static FentaTia.GeekyExtensions;
 using Spine.Unity;
 
 /// <summary>

@@ -1,13 +1,12 @@
 using System.Collections;
 using UnityEngine;
 using Spine;
-using DG.Tweening;
 using System.Linq;
 using System.Collections.Generic;
 using Spine.Unity;
 using UnityEngine.UI;
 using FentaTia;
-using FentaTia.GeekyExtensions;
+using static FentaTia.GeekyExtensions;
 
 /// <summary>
 /// Two phases driven by levelState: 1 puts a bib on every child, and 2 feeds each child its foods

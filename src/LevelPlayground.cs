@@ -7,7 +7,7 @@ using Spine;
 using Spine.Unity;
 using UnityEngine;
 using Event = Spine.Event;
-using static ChildController;
+using static AudioManager;
 
 /// <summary>
 /// Playground scene: each animal is dragged onto a ride, which swaps both for a spawned combined

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using FentaTia;
-using FentaTia.GeekyExtensions;
+using static FentaTia.GeekyExtensions;
 using FentaTia.GeekyMath;
 using FentaTia.GeekyInput;
 using Random = UnityEngine.Random;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using FentaTia;
-using FentaTia.GeekyExtensions;
+using static FentaTia.GeekyExtensions;
 using FentaTia.GeekyInput;
 using Spine;
 

@@ -71,7 +71,7 @@ namespace FentaTia
                 Linear, Sinerp, Coserp, Quadratic, Smoothstep, SquaredSmoothstep
             }
 
-            public static Coroutine Vector3(System.Action<Vector3> result, Vector3 a, Vector3 b, float duration, LerpType lerpType) {
+            public static Coroutine Vector3(System.Action<Vector3> result, Vector3 a, Vector3 b, float duration, LerpType lerpType = LerpType.Linear) {
                 return Instance.StartCoroutine(Vector3Routine(result, a, b, duration, lerpType));
             }
             public static Coroutine Vector3(System.Action<Vector3> result, Vector3 a, Vector3 b, float duration, LerpType lerpType, bool unscaledTime) {
@@ -105,7 +105,7 @@ namespace FentaTia
 
 
 
-            public static Coroutine Color(System.Action<Color> result, Color a, Color b, float duration, LerpType lerpType, bool unscaledTime = false) {
+            public static Coroutine Color(System.Action<Color> result, Color a, Color b, float duration, LerpType lerpType = LerpType.Linear, bool unscaledTime = false) {
                 return Instance.StartCoroutine(ColorRoutine(result, a, b, duration, lerpType, unscaledTime));
             }
 
