@@ -230,7 +230,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 foreach (Transform child in go.transform) DestroyNow(child.gameObject);
-                foreach (var c in go.components.ToList()) DestroyNow(c);
+                foreach (var c in go.components.Where(c => !(c is Transform)).ToList()) DestroyNow(c);
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
                 go.destroyed = true;
@@ -299,7 +299,7 @@ namespace UnityEngine
             for (var type = from.GetType(); type != typeof(Object); type = type.BaseType)
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized) continue;
+                    if ((field.Attributes & FieldAttributes.NotSerialized) != 0) continue;
                     var value = field.GetValue(from);
                     if (value is Object o && map.TryGetValue(o, out var mapped)) value = mapped;
                     else if (value is Object[] array && array.Any(e => e != null && map.ContainsKey(e)))

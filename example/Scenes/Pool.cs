@@ -1,0 +1,7 @@
+public static partial class Scenes
+{
+    static void BuildPool()
+    {
+        Common();
+    }
+}
