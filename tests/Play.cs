@@ -36,6 +36,24 @@ public static class Play
     /// <summary>The line `show NAME` prints.</summary>
     public static string Show(string name) => More("show " + name).Split('\n')[1].Trim();
 
+    /// <summary>A fresh empty scene with the main camera at (0, 0, -10), for the shared parts.</summary>
+    public static void Empty(Action build = null)
+    {
+        UnityEngine.Engine.Reset();
+        UnityEngine.Engine.Build(() =>
+        {
+            var camera = new UnityEngine.GameObject("Main Camera").AddComponent<UnityEngine.Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new UnityEngine.Vector3(0, 0, -10);
+            build?.Invoke();
+        });
+    }
+
+    public static void Frames(float seconds)
+    {
+        for (int i = 0; i < Math.Round(seconds * 30); i++) UnityEngine.Engine.Step();
+    }
+
     /// <summary>Asserts that the lines appear in this order in the output.</summary>
     public static void InOrder(string output, params string[] lines)
     {
