@@ -40,6 +40,7 @@ public static class Host
         var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0 || w[0].StartsWith("#")) return;
         Console.WriteLine("> " + line.Trim());
+        string name = line.Trim().Substring(w[0].Length).Trim();
         switch (w[0])
         {
             case "tap" when w.Length == 3:
@@ -62,18 +63,18 @@ public static class Host
                 Input.Release();
                 Frames(1);
                 break;
-            case "click" when w.Length == 2:
-                var target = Find(w[1]).FirstOrDefault(go => go.activeInHierarchy);
-                if (target == null) Console.WriteLine($"no active {w[1]}");
+            case "click" when w.Length >= 2:
+                var target = Find(name).FirstOrDefault(go => go.activeInHierarchy);
+                if (target == null) Console.WriteLine($"no active {name}");
                 else Engine.Click(target);
                 Frames(1);
                 break;
             case "wait" when w.Length == 2:
                 Frames((int)Math.Round(F(w[1]) * 30));
                 break;
-            case "show" when w.Length == 2:
-                var found = Find(w[1]);
-                if (found.Length == 0) Console.WriteLine($"no {w[1]}");
+            case "show" when w.Length >= 2:
+                var found = Find(name);
+                if (found.Length == 0) Console.WriteLine($"no {name}");
                 foreach (var go in found) Console.WriteLine(Describe(go));
                 break;
             default:
