@@ -262,7 +262,7 @@ public class LevelBedroom : BaseLevel
 
             yield return Lerp.Color(clr =>
             {
-                if(((Transform)slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
+                if(slide && ((Transform)slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
                 {
                     slideSR.color = Color.white.UseWithCustomAlpha(0);
                 }

@@ -233,7 +233,7 @@ namespace UnityEngine
                 foreach (var c in go.components.Where(c => !(c is Transform)).ToList()) DestroyNow(c);
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
-                go.destroyed = true;
+                go.destroyed = go.transform.destroyed = true;
             }
             else if (obj is Component c)
             {
