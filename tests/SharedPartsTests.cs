@@ -188,4 +188,23 @@ public class SharedPartsTests
         });
         Assert.Same(off, toggle.GetComponent<Image>().sprite);
     }
+
+    [Fact]
+    public void OneAudioManagerKeepsItsMusicAcrossLoadsAndStopsOnlyTheEffects()
+    {
+        Assert.Contains("audio: music", Play.Run("Start"));
+        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+        string output = Play.More("wait 1");
+        Assert.Contains("scene: Start", output);
+        Assert.DoesNotContain("audio: music", output);
+        var audio = Object.FindObjectsOfType<AudioManager>();
+        Assert.Single(audio);
+        Assert.True(audio[0].musicSource.isPlaying);
+
+        AudioManager.PlayAudio(0, 3);
+        AudioManager.PlayAudio(0, 4, false, true);
+        AudioManager.PlayAudio(0, 5, true, true);
+        Assert.False(audio[0].effectsSource.isPlaying);
+        Assert.True(audio[0].overlaySource.isPlaying);
+    }
 }
