@@ -10,7 +10,7 @@ public static partial class Scenes
     /// the bibs m_bib, g_bib, n_bib at (-2 | 0 | 2, -4); the plates at (-4 | 0 | 4, -2.5) with
     /// berries at (-4, -2.5), leaves and carrot at (-0.5 | 0.5, -2.5), grass and beet at
     /// (3.5 | 4.5, -2.5); the HoneyPot at (-6.5, -2.5); the progress bar at (0, 4.3) and the
-    /// full-screen Fade image.
+    /// Fade image on the canvas, clear black until the level fades it in.
     /// </summary>
     static void BuildKitchen()
     {
