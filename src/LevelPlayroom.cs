@@ -148,7 +148,7 @@ public class LevelPlayroom : BaseLevel
 
     private void BubblesPopCheck(Vector2 clickedPos)
     {
-        // Slots fill in bear, giraffe, rhino order, and the first unfilled slot ends the whole check,
+        // Slots fill in bear, giraffe, rhino order, and the first empty slot ends the whole check,
         // so later slots are not tested.
         foreach (GameObject ps in bubbleParticleSystems)
         {
