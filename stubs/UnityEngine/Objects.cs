@@ -182,8 +182,6 @@ namespace UnityEngine
         public Vector2 offsetMin, offsetMax;
     }
 
-    public class ScriptableObject : Object { }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
