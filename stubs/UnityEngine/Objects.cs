@@ -34,11 +34,8 @@ namespace UnityEngine
                   .SelectMany(go => go is T t ? new Object[] { go } : go.components.ToArray()).OfType<T>().ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, true);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            var copy = Engine.Clone(original, null, true, position);
-            return copy;
-        }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
+            Engine.Clone(original, null, true, position);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
             Engine.Clone(original, parent, instantiateInWorldSpace);
     }
@@ -58,7 +55,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
