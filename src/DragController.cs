@@ -55,6 +55,11 @@ public class DragController : MonoBehaviour
         draggableObjectTrans = null;
     }
 
+    void OnDestroy()
+    {
+        OnDragEnd -= onDragEnd;
+    }
+
     void Update()
     {
         // TOUCH / MOUSE - DOWN
@@ -122,6 +127,12 @@ public class DragController : MonoBehaviour
                     if (OnOverlapEnd != null)
                         OnOverlapEnd.Invoke(draggableObject.gameObject, lastOverlapObj);
                 }
+            }
+            else
+            {
+                // No drag: the next drag starts with no overlap of its own.
+                readyToEndOverlap = false;
+                lastOverlapObj = null;
             }
 
             yield return new WaitForSeconds(updateTime);

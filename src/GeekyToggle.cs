@@ -10,13 +10,16 @@ using UnityEngine.EventSystems;
 
 public sealed class GeekyToggle : MonoBehaviour, IPointerClickHandler
 {
-    private bool _isOn;
+    private bool _isOn = true;
     public bool isOn
     {
         get
         {
-            // The getter always reads the stored value, keyed by toggleID or by the object name
-            // when toggleID is empty. The default of 1 means "on" when nothing is stored.
+            if (!keepState)
+                return _isOn;
+
+            // With keepState the getter reads the stored value, keyed by toggleID or by the object
+            // name when toggleID is empty. The default of 1 means "on" when nothing is stored.
             int toggleState = PlayerPrefs.GetInt(toggleID.Length > 0 ? toggleID : gameObject.name, 1);
             _isOn = toggleState > 0 ? true : false;
             return _isOn;

@@ -287,7 +287,7 @@ public class LevelBedroom : BaseLevel
                 {
                     slideSR.color = clr;
                 }
-                if (slide)
+                else if (slide)
                 {
                     slideSR.color = clr;
                 }

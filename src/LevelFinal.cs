@@ -160,8 +160,8 @@ public class LevelFinal : BaseLevel
             }         
             else if(dragObject.name.Contains(overlapObject.name) && activeChild == overlapObject.name)
             {
-                // Random.Range with int bounds excludes the upper bound, so this always returns 1.
-                AudioManager.PlayAudio(6, Random.Range(1, 2));
+                // Random.Range with int bounds excludes the upper bound, so this plays clip 1 or 2.
+                AudioManager.PlayAudio(6, Random.Range(1, 3));
                 dragObject.SetActive(false);
                 overlapObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "idle_bag", true);
             }

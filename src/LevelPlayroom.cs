@@ -32,6 +32,7 @@ public class LevelPlayroom : BaseLevel
     private GameObject bearJumpRope, giraffeJumpRope, rhinoJumpRope;
     private GameObject[] bubbleParticleSystems = new GameObject[3];
     private string lastUsedToy = string.Empty;
+    private Coroutine airplaneRoutine;
 
     private void Start()
     {
@@ -68,7 +69,10 @@ public class LevelPlayroom : BaseLevel
                 if (clickedObject.name == airplane.name) //[AIRPLANE]
                 {
                     IncreaseProgressBar(airplane);
-                    StartCoroutine(AirplaneFly());
+                    // A second tap mid-flight leaves the Fly state on, so the old flight is stopped.
+                    if (airplaneRoutine != null)
+                        StopCoroutine(airplaneRoutine);
+                    airplaneRoutine = StartCoroutine(AirplaneFly());
                 }
                 else if (clickedObject.name == car.name) //[CAR]
                 {
@@ -244,6 +248,8 @@ public class LevelPlayroom : BaseLevel
         {
             // Setup pose first, so bones keyed by the previous animation do not carry into idle.
             anim.skeleton.SetToSetupPose();
+            // A taunt cut off here never completes, so its raised sorting order is put back too.
+            anim.GetComponent<Renderer>().sortingOrder = 1;
         }
 
         bearAnim.SetAnimation(0, "m_idle", true);

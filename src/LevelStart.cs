@@ -154,7 +154,7 @@ public class LevelStart : BaseLevel
                 while (t < te.Animation.Duration)
                 {
                     // Stops waiting early if another animation has replaced "hello".
-                    if (te.Animation.Name != "hello")
+                    if (childrenSpine[i].AnimationName != "hello")
                     {
                         break;
                     }

@@ -93,8 +93,8 @@ public class Progressbar
         }
 
         // isMax is set only after the last star lands. From then on IncreaseProgress returns
-        // early.
-        if (slider.value == slider.maxValue)
+        // early, and a run that lands later raises OnProgressMax no second time.
+        if (slider.value == slider.maxValue && !isMax)
         {
             isMax = true;
 
@@ -108,7 +108,7 @@ public class Progressbar
 
     /// <summary>
     /// Vector3.Lerp clamps t to 0..1. With duration 2, the first half reaches B after one second,
-    /// then t restarts and B→A runs for a full duration.
+    /// then t restarts once and B→A runs for a full duration.
     /// </summary>
     private IEnumerator PingPong(Action<Vector3> result, Vector3 A, Vector3 B, float duration)
     {
@@ -116,7 +116,7 @@ public class Progressbar
         bool reachedHalfWay = false;
         while (t < duration)
         {
-            if (t >= duration / 2)
+            if (t >= duration / 2 && !reachedHalfWay)
             {
                 t = 0;
                 reachedHalfWay = true;

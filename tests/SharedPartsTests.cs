@@ -26,6 +26,7 @@ public class SharedPartsTests
             new GameObject("DragController").AddComponent<DragController>();
             box = Box("Box", 0, 0, 2, true);
             target = Box("Target", 3, 0, 0, false);
+            Box("Other", -3, 0, 0, true);
         });
         var events = new List<string>();
         DragController.DragHandler start = o => events.Add("start " + o.name);
@@ -61,6 +62,13 @@ public class SharedPartsTests
             Play.Frames(0.1f);
             Input.Release();
             Play.Frames(0.1f);
+            // A new drag away from any target ends no overlap of the last one.
+            Input.Press(Screen(-3, 0));
+            Play.Frames(0.1f);
+            Input.Move(Screen(-4, 0));
+            Play.Frames(0.1f);
+            Input.Release();
+            Play.Frames(0.1f);
         }
         finally
         {
@@ -73,7 +81,7 @@ public class SharedPartsTests
         Assert.Contains("overlap Target", events);
         Assert.Single(events, e => e == "end overlap Target");
         Assert.Equal(new[] { "drop on nothing", "start Box" }, events.GetRange(events.IndexOf("end overlap Target") + 1, 2));
-        Assert.Equal("drop on Target", events[events.Count - 1]);
+        Assert.Equal(new[] { "drop on Target", "start Other", "drop on nothing" }, events.GetRange(events.Count - 3, 3));
     }
 
     [Fact]
@@ -100,6 +108,21 @@ public class SharedPartsTests
         Play.Frames(2.5f);
         Assert.Equal(1, maxed);
         Assert.Null(GameObject.FindObjectOfType<SpriteRenderer>());
+
+        // Two runs that both end at the maximum raise it once.
+        var twice = new Progressbar { slider = slider, maxValue = 2 };
+        twice.OnProgressMax += () => maxed++;
+        twice.IncreaseProgress(2, Vector3.zero);
+        twice.IncreaseProgress(2, Vector3.zero);
+        Play.Frames(4.5f);
+        Assert.Equal(2, maxed);
+
+        // A star's scale grows, shrinks back and ends, duration / 2 + duration seconds in all.
+        var scale = (System.Collections.IEnumerator)typeof(Progressbar).GetMethod("PingPong", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(bar, new object[] { (System.Action<Vector3>)(v => { }), Vector3.zero, Vector3.one, 2f });
+        int frames = 0;
+        while (scale.MoveNext() && frames < 200) frames++;
+        Assert.InRange(frames, 89, 92);
 
         var output = new StringWriter();
         var console = System.Console.Out;
@@ -187,6 +210,16 @@ public class SharedPartsTests
             toggle.toggleOff = off;
         });
         Assert.Same(off, toggle.GetComponent<Image>().sprite);
+
+        // Without keepState the toggle keeps its state itself: off, on, off.
+        toggle.keepState = false;
+        toggle.toggleID = "Loose";
+        toggle.onToggle = new Button.ButtonClickedEvent();
+        Engine.Click(toggle.gameObject);
+        Assert.Same(on, toggle.GetComponent<Image>().sprite);
+        Engine.Click(toggle.gameObject);
+        Assert.Same(off, toggle.GetComponent<Image>().sprite);
+        Assert.Equal(-1, PlayerPrefs.GetInt("Loose", -1));
     }
 
     [Fact]

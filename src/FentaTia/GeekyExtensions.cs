@@ -172,8 +172,8 @@ namespace FentaTia
 
             /// <summary>
             /// Remaps linear t in [0,1]. Sinerp eases out, Quadratic eases in, and both Smoothsteps
-            /// ease at each end. Coserp starts at 1 and falls to 0. At t = 0.5: Quadratic 0.25,
-            /// Smoothstep 0.5, Sinerp about 0.707.
+            /// ease at each end, and Coserp eases in. At t = 0.5: Quadratic 0.25, Smoothstep 0.5,
+            /// Sinerp about 0.707, Coserp about 0.293.
             /// </summary>
             private static float ModifiedLerpTime(float t, LerpType type) {
                 switch (type)
@@ -181,7 +181,7 @@ namespace FentaTia
                     case LerpType.Sinerp:
                         return t = Mathf.Sin(t * Mathf.PI * 0.5f);
                     case LerpType.Coserp:
-                        return t = Mathf.Cos(t * Mathf.PI * 0.5f);
+                        return t = 1f - Mathf.Cos(t * Mathf.PI * 0.5f);
                     case LerpType.Quadratic:
                         return t = t * t;
                     case LerpType.Smoothstep:

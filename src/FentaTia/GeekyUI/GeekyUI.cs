@@ -26,6 +26,7 @@ namespace FentaTia.GeekyUI {
                 time += Time.deltaTime;
                 yield return null;
             }
+            SetRectTransOffset(rectTrans, posB);
         }
 
         /// <summary>
