@@ -262,7 +262,7 @@ public class LevelBedroom : BaseLevel
 
             yield return Lerp.Color(clr =>
             {
-                if(slide && ((Transform)slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
+                if(slide && slide.transform.parent.GetComponent<SpriteRenderer>().sprite == null)
                 {
                     slideSR.color = Color.white.UseWithCustomAlpha(0);
                 }
@@ -279,7 +279,7 @@ public class LevelBedroom : BaseLevel
 
             yield return Lerp.Color(clr =>
             {
-                if (slide && ((Transform)slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
+                if (slide && slide.transform.parent.GetComponent<SpriteRenderer>().sprite == null)
                 {
                     slideSR.color = Color.white.UseWithCustomAlpha(0);
                 }
@@ -298,7 +298,7 @@ public class LevelBedroom : BaseLevel
             
             }, slideSR.color, Color.white.UseWithCustomAlpha(0), stepDuration);
 
-            if (slide && ((Transform) slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
+            if (slide && slide.transform.parent.GetComponent<SpriteRenderer>().sprite == null)
             {
                 slideSR.color = Color.white.UseWithCustomAlpha(0);
             }
@@ -309,7 +309,7 @@ public class LevelBedroom : BaseLevel
         // Destroy explicitly only while the cloud still exists.
         if (appearanceSpot)
         {
-            if (((Transform) slide.transform.parent).GetComponent<SpriteRenderer>().sprite == null)
+            if (slide.transform.parent.GetComponent<SpriteRenderer>().sprite == null)
             {
                 slideSR.color = Color.white.UseWithCustomAlpha(0);
             }
