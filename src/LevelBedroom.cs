@@ -154,7 +154,7 @@ public class LevelBedroom : BaseLevel
 
                 GameObject[] clouds = new GameObject[3];
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < clouds.Length; i++)
                 {
                     GameObject cloud = dreamCloudPrefab.SpawnAndParent(children[i].bed.transform, false);
 
@@ -173,7 +173,7 @@ public class LevelBedroom : BaseLevel
                 // while the clouds fade out.
                 yield return new WaitForSeconds(dreamsTime);
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < clouds.Length; i++)
                 {
                     StartCoroutine(LerpCloud(clouds[i], 1, 0));
                 }

@@ -38,7 +38,7 @@ public class LevelPlayground : BaseLevel
         // Base positions are taken here so ResetPosition can send a dropped or swapped animal back
         // to where it started.
         Transform[] children = new Transform[] {bear.transform, giraffe.transform, rhino.transform};
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < children.Length; i++)
         {
             basePositions.Add(children[i], children[i].position);
         }
