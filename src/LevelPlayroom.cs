@@ -115,7 +115,7 @@ public class LevelPlayroom : BaseLevel
             childSpine.state.GetCurrent(0).Animation.Name.Contains("g_") ? 'g' : 'n';
 
         // A taunt plays only from idle, so taps during another animation are ignored.
-        bool canTaunt = childSpine.AnimationName.Contains("_idle") ? true : false;
+        bool canTaunt = childSpine.AnimationName.Contains("_idle");
         if (canTaunt)
         {
             Spine.AnimationState.CompleteDelegate onAnimComplete = null;
@@ -203,15 +203,15 @@ public class LevelPlayroom : BaseLevel
     {
         char prefix = state.GetCurrent(0).Animation.Name.Contains("m_") ? 'm' :
             state.GetCurrent(0).Animation.Name.Contains("g_") ? 'g' : 'n';
-        char[] childNames = new char[] {'m', 'g', 'n'};
+        char[] childPrefixes = new char[] {'m', 'g', 'n'};
         Transform emitterSpot = prefix == 'm' ? bearEmitterSpot :
             prefix == 'g' ? giraffeEmitterSpot : rhinoEmitterSpot;
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < childPrefixes.Length; i++)
         {
             if (e.Data.Name == "start_bubble")
             {
-                if (prefix == childNames[i])
+                if (prefix == childPrefixes[i])
                 {
                     if (!bubbleParticleSystems[i]) //not spawned, not playing
                     {
@@ -449,16 +449,16 @@ public class LevelPlayroom : BaseLevel
 
             Spine.AnimationState.CompleteDelegate onAnimComplete = null;
             // Copied so each closure keeps its own child index rather than the loop variable.
-            int tmpIndex = i;
+            int childIndex = i;
             onAnimComplete = delegate(Spine.AnimationState state, int trackIndex, int loopCount)
             {
                 if (loopCount >= loopAmount)
                 {
                     // SetAnimation returns a new entry, so this removal runs on an entry the
                     // handler was never added to.
-                    childrenSpines[tmpIndex].SetAnimation(0, $"{prefix}_bubble", true)
+                    childrenSpines[childIndex].SetAnimation(0, $"{prefix}_bubble", true)
                         .Complete -= onAnimComplete;
-                    childrenSpines[tmpIndex].SetAnimation(0, $"{prefix}_idle", true);
+                    childrenSpines[childIndex].SetAnimation(0, $"{prefix}_idle", true);
                     bubbleSet.SetActive(true);
                 }
             };
