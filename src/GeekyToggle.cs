@@ -21,7 +21,7 @@ public sealed class GeekyToggle : MonoBehaviour, IPointerClickHandler
             // With keepState the getter reads the stored value, keyed by toggleID or by the object
             // name when toggleID is empty. The default of 1 means "on" when nothing is stored.
             int toggleState = PlayerPrefs.GetInt(toggleID.Length > 0 ? toggleID : gameObject.name, 1);
-            _isOn = toggleState > 0 ? true : false;
+            _isOn = toggleState > 0;
             return _isOn;
         }
         set

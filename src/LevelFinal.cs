@@ -170,7 +170,7 @@ public class LevelFinal : BaseLevel
                 if(overlapObject.tag == "Child")
                 {
                     var spineAnim = overlapObject.GetComponent<SkeletonAnimation>();
-                    var hasBag = spineAnim.AnimationName == "idle_bag" ? true : false;
+                    var hasBag = spineAnim.AnimationName == "idle_bag";
                     spineAnim.SetAnimation(0, "refuse", false).Complete += delegate (Spine.AnimationState state, int trackIndex, int loopCount)
                     {
                         // The check skips the restore if another animation replaced "refuse"
