@@ -68,7 +68,7 @@ public class LevelPool : BaseLevel
     private void ShuffleChildren()
     {
         shuffledIndices.Shuffle();
-        Vector3[] basePositions = 
+        Vector3[] slotPositions = 
         {
             children[0].position,
             children[1].position,
@@ -78,7 +78,7 @@ public class LevelPool : BaseLevel
         // child ends up in slot 2 and drawn on top.
         for (int i = 0; i < children.Length; i++)
         {
-            children[shuffledIndices[i]].position = basePositions[i];
+            children[shuffledIndices[i]].position = slotPositions[i];
             children[shuffledIndices[i]].GetComponent<MeshRenderer>().sortingOrder = i;
         }
         // Taken after the shuffle, so this is the pool-side spot the player's child occupies, and
@@ -210,25 +210,25 @@ public class LevelPool : BaseLevel
         }
         else if (dragObject.transform == children[shuffledIndices[2]])
         {
-            Transform dba = children[shuffledIndices[2]];
+            Transform playerChild = children[shuffledIndices[2]];
             childrenSpine[shuffledIndices[2]].state.SetAnimation(0, "idle_inPool", true);
             children[shuffledIndices[2]].gameObject.layer = LayerMask.NameToLayer("Default");
-            dba.position = lastChildBasePos;
-            dba.position += new Vector3(2f, 0f, 0f);
+            playerChild.position = lastChildBasePos;
+            playerChild.position += new Vector3(2f, 0f, 0f);
             AudioManager.PlayAudio(5, 2);
         }
     }
 
     /// <summary>
     /// Shows the countdown digits, waits for a first touch to clear the finger hint, then runs the
-    /// race until the player's child reaches startCompPos.
+    /// race until the player's child reaches finishPos.
     /// </summary>
     IEnumerator SpeedSwimming(float countdownTime = 1f)
     {
         GameObject digitObj = new GameObject("digit",
                                              typeof(SpriteRenderer));
         SpriteRenderer digitSR = digitObj.GetComponent<SpriteRenderer>();
-        Vector4 startScale = Vector3.one * 1.5f;
+        Vector3 startScale = Vector3.one * 1.5f;
         digitSR.sortingLayerName = "Highest";
         digitSR.sortingOrder = 10;
         for (int i = 0; i < digitSprites.Length; i++)
@@ -263,12 +263,12 @@ public class LevelPool : BaseLevel
 
         bool comDone = false;
         float[] compMoveSpd = new float[2];
-        // b is the tap charge: each tap adds 1, and speed is b * tapMul, so 5 taps give 0.01 per
+        // tapCharge: each tap adds 1, and speed is tapCharge * tapMul, so 5 taps give 0.01 per
         // frame, reaching the 0.03 cap at 15 taps.
-        float b = 0;
+        float tapCharge = 0;
         float tapMul = 0.002f;
         float timeModifier = 10f;
-        float startCompPos = 23f;
+        float finishPos = 23f;
         float manModifier = 8f;
 
         compMoveSpd[0] = Random.Range(0.0005f, 0.0009f);
@@ -285,15 +285,15 @@ public class LevelPool : BaseLevel
             if (GeekyInput.TapOnce())
             {
                 AudioManager.PlayAudio(5, 6);
-                b += 1f;
+                tapCharge += 1f;
                 lastTapTime = Time.time;
             }
-            currentTimeScale = b * tapMul;
-            // After 1 s without a tap the charge drains at 10 per second; b may dip slightly below
+            currentTimeScale = tapCharge * tapMul;
+            // After 1 s without a tap the charge drains at 10 per second; it may dip slightly below
             // zero, which stops movement through the currentTimeScale > 0 check.
-            if (Time.time - lastTapTime > tapCooldown && b > 0)
+            if (Time.time - lastTapTime > tapCooldown && tapCharge > 0)
             {
-                b -= Time.deltaTime * timeModifier;
+                tapCharge -= Time.deltaTime * timeModifier;
             }
             if (currentTimeScale > 0)
             {
@@ -316,7 +316,7 @@ public class LevelPool : BaseLevel
                 Vector3 position = children[shuffledIndices[i]].position;
                 // Computers stop half a unit short of the finish, and the first frame past it
                 // records their arrival order.
-                if (position.x < startCompPos - .5f)
+                if (position.x < finishPos - .5f)
                 {
                     // Computer step = random 0.0005–0.0009 plus 8 * 0.002 = 0.016, about
                     // 0.0165–0.0169 per frame.
@@ -343,7 +343,7 @@ public class LevelPool : BaseLevel
             borderR -= Camera.main.GetWidth() / 2;
             borderL += Camera.main.GetWidth() / 2;
             camTrans.position = new Vector3(Mathf.Clamp(cameraX, borderL, borderR), camTrans.position.y, camTrans.position.z);
-            if (children[shuffledIndices[2]].position.x >= startCompPos)
+            if (children[shuffledIndices[2]].position.x >= finishPos)
             {
                 comDone = true;
                 if (!compResults.Contains(children[shuffledIndices[2]]))
