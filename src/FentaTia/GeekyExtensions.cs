@@ -13,11 +13,10 @@ namespace FentaTia
 
         public static T GetRandomEnum<T>()
         {
-            System.Array A = System.Enum.GetValues(typeof(T));
+            System.Array values = System.Enum.GetValues(typeof(T));
             // The int Range excludes its max, so every value of T can be picked. T must be an enum
             // type.
-            T V = (T)A.GetValue(UnityEngine.Random.Range(0, A.Length));
-            return V; 
+            return (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
         }
 
         /// <summary>
@@ -85,7 +84,6 @@ namespace FentaTia
             private static IEnumerator Vector3Routine(System.Action<Vector3> result, Vector3 a, Vector3 b, float duration, LerpType lerpType, bool unscaledTime = false) {
 
                 float time = 0.0f;
-                var startValue = a;
 
                 while (time < duration)
                 {
@@ -93,7 +91,7 @@ namespace FentaTia
 
                     t = ModifiedLerpTime(t, lerpType);
                     if (result != null)
-                        result(UnityEngine.Vector3.Lerp(startValue, b, t));
+                        result(UnityEngine.Vector3.Lerp(a, b, t));
                     time += unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
                     yield return null;
                 }
@@ -179,15 +177,15 @@ namespace FentaTia
                 switch (type)
                 {
                     case LerpType.Sinerp:
-                        return t = Mathf.Sin(t * Mathf.PI * 0.5f);
+                        return Mathf.Sin(t * Mathf.PI * 0.5f);
                     case LerpType.Coserp:
-                        return t = 1f - Mathf.Cos(t * Mathf.PI * 0.5f);
+                        return 1f - Mathf.Cos(t * Mathf.PI * 0.5f);
                     case LerpType.Quadratic:
-                        return t = t * t;
+                        return t * t;
                     case LerpType.Smoothstep:
-                        return t = t * t * (3f - 2f * t);
+                        return t * t * (3f - 2f * t);
                     case LerpType.SquaredSmoothstep:
-                        return t = t * t * t * (t * (6f * t - 15f) + 10f);
+                        return t * t * t * (t * (6f * t - 15f) + 10f);
                     case LerpType.Linear:
                         return t;
                     default:
