@@ -56,18 +56,18 @@ public class Progressbar
         slider.StartCoroutine(DoProgress(increaseValue, effectStartPos));
     }
 
-    private IEnumerator DoProgress(float newValue, Vector3 effectStartPos, float duration = 2)
+    private IEnumerator DoProgress(float increaseValue, Vector3 effectStartPos, float duration = 2)
     {
         // Clamps the step count to the room left. For example, value 8, max 10 and an increase of
         // 5 send only 2 stars.
-        if (slider.value + newValue > slider.maxValue)
+        if (slider.value + increaseValue > slider.maxValue)
         {
-            newValue = slider.maxValue - slider.value;
+            increaseValue = slider.maxValue - slider.value;
         }
 
         // Stars fly one after another, each taking duration seconds. An increase of 3 with
         // duration 2 takes about 6 seconds.
-        for (int i = 0; i < newValue; i++)
+        for (int i = 0; i < increaseValue; i++)
         {
             GameObject star = new GameObject("ProgressbarStar" + i);
             SpriteRenderer starRenderer = star.AddComponent<SpriteRenderer>();
