@@ -80,7 +80,7 @@ public class DragController : MonoBehaviour
             
             // The drop target is found at the release position. It is null when nothing active
             // lies underneath.
-            var overlapObj = isOverlappingWith(draggableObject.transform, useColliderBoundsOverlap);
+            var overlapObj = GetOverlappingObject(draggableObject.transform, useColliderBoundsOverlap);
             if (OnDragEnd != null)
                 OnDragEnd.Invoke(draggableObject.gameObject, overlapObj);
         
@@ -109,8 +109,7 @@ public class DragController : MonoBehaviour
         {
             if (draggableObjectTrans)
             {
-                GameObject overlapObj = null;
-                overlapObj = isOverlappingWith(draggableObjectTrans, useColliderBoundsOverlap);
+                GameObject overlapObj = GetOverlappingObject(draggableObjectTrans, useColliderBoundsOverlap);
 
                 if (draggableObject && overlapObj && OnDragOverlap != null)
                 {
@@ -143,7 +142,7 @@ public class DragController : MonoBehaviour
     /// Returns the active non-Draggable collider under the object, tested over its collider's
     /// bounds box or only at its pivot. Bounds mode needs a Collider2D on objToDrag.
     /// </summary>
-    GameObject isOverlappingWith(Transform objToDrag, bool useColliderBounds)
+    GameObject GetOverlappingObject(Transform objToDrag, bool useColliderBounds)
     {
         Collider2D objToDragCollider = objToDrag.GetComponent<Collider2D>();
         Collider2D overlapOn = null;
