@@ -50,8 +50,8 @@ public class HoneySpotController : MonoBehaviour
         spoonSr.sortingOrder = 5;
         spoon.layer = LayerMask.NameToLayer("Draggable");
         // The collider must exist before StartDragRoutine, which is handed the spoon's Collider2D.
-        var sphCol = spoon.AddComponent<BoxCollider2D>();
-        sphCol.isTrigger = true;
+        var spoonCollider = spoon.AddComponent<BoxCollider2D>();
+        spoonCollider.isTrigger = true;
         DragController.Instance.StartDragRoutine(spoon.GetComponent<Collider2D>());
     }
 }
