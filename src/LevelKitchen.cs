@@ -169,7 +169,7 @@ public class LevelKitchen : BaseLevel
             Spine.AnimationState.CompleteDelegate onAnimComplete = null;
             // Returns to the idle pose for the child's bib state after the one-shot clip, and
             // resets the pose so no bone keeps leftover keys.
-            onAnimComplete = delegate (Spine.AnimationState state, int indx, int loopCount)
+            onAnimComplete = delegate (Spine.AnimationState state, int trackIndex, int loopCount)
             {
                 spineAnim.state.SetAnimation(0, animationName, false).Complete -= onAnimComplete;
                 spineAnim.state.SetAnimation(0, hasBib ? "idle_bib" : "idle", true);
@@ -258,8 +258,8 @@ public class LevelKitchen : BaseLevel
     {
         var body = children[2].body.transform.position;
         var bib = bibs[2].position;
-        var bibHeadDistance = new Vector3(body.x, body.y + .85f, body.z);
-        return new FingerHint(fingerHintSprite, bib, bibHeadDistance, 1f, 0.25f, true);
+        var head = new Vector3(body.x, body.y + .85f, body.z);
+        return new FingerHint(fingerHintSprite, bib, head, 1f, 0.25f, true);
     }
 
     private void InitLevelStuff()
