@@ -62,18 +62,18 @@ public class LevelStart : BaseLevel
         foreach(var button in mainMenuButtons)
         {
             // The donate button plays clip 1; every other menu button plays clip 0.
-            int trackIndex = 0;
+            int clipIndex = 0;
             if (button.name == "ButtonDonate")
             {
-                trackIndex = 1;
+                clipIndex = 1;
             }
             else
             {
-                trackIndex = 0;
+                clipIndex = 0;
             }
             button.GetComponent<Button>().onClick.AddListener(() =>
             {
-                AudioManager.PlayAudio(0, trackIndex, false, true);
+                AudioManager.PlayAudio(0, clipIndex, false, true);
             });
         }
     }
